@@ -1,0 +1,9 @@
+using System;
+
+namespace Obdevo.Exceptions
+{
+    public class PlConfigException : Exception
+    {
+        public PlConfigException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}

@@ -1,0 +1,35 @@
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using log4net;
+
+namespace Obdevo.tcp
+{
+    public class MainTcpConnection
+    {
+        public StreamReader sr { get; set; }
+        public StreamWriter sw { get; set; }
+
+        private NetworkStream stream;
+        private TcpClient client;
+
+        public void connect(string hostname, int port)
+        {
+            client = new TcpClient(hostname, port);
+            client.ReceiveTimeout = 60000;
+            client.SendTimeout = 60000;
+            stream = client.GetStream();
+            sr = new ObdevoStreamReader(stream, Encoding.Default);
+            sw = new StreamWriter(stream, Encoding.Default);
+            sw.AutoFlush = true;
+        }
+
+        public void close()
+        {
+            sr.Close();
+            sw.Close();
+            stream.Close();
+            client.Close();
+        }
+    }
+}

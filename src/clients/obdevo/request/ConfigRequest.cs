@@ -1,0 +1,10 @@
+using Utilities.SQS.Requests;
+
+namespace Obdevo.request
+{
+    public class ConfigRequest : BaseRequest
+    {
+
+        public ConfigRequest() {}
+    }
+}
