@@ -35,7 +35,7 @@ namespace Obdevo
         {
             Config config = null;
             path = path ?? Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            var file = String.Format("{0}\\{1}", path, OBDEVO_CONFIG_FILE_NAME);
+            var file = Path.Combine(path, OBDEVO_CONFIG_FILE_NAME);
 
             LOG.Debug("Read config from XML file : " + file);
             if (File.Exists(file))
@@ -69,7 +69,7 @@ namespace Obdevo
         public void WriteToXmlFile(string path)
         {
             if (!string.IsNullOrWhiteSpace(path)) ConfigPath = path;
-            var file = String.Format("{0}\\{1}", ConfigPath, OBDEVO_CONFIG_FILE_NAME);
+            var file = Path.Combine(ConfigPath, OBDEVO_CONFIG_FILE_NAME);
 
             var p = this.Obdevo.Password;
             this.Obdevo.Password = EncryptionUtils.Encrypt(p);

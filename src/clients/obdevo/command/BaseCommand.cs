@@ -18,7 +18,7 @@ namespace Obdevo.command
 
         protected int reqNo;
         protected string version;
-        protected MainTcpConnection connection;
+        protected tcp.MainTcpConnection connection;
 
         public ObdevoConfig config { get; set; }
         public BaseRequest request { get; set; }
@@ -32,7 +32,7 @@ namespace Obdevo.command
             responses = new List<string>();
         }
 
-        public BaseCommand(ObdevoConfig config, BaseRequest request, MainTcpConnection connection)
+        public BaseCommand(ObdevoConfig config, BaseRequest request, tcp.MainTcpConnection connection)
         {
             this.config = config;
             this.request = request;
@@ -44,7 +44,7 @@ namespace Obdevo.command
         {
             try
             {
-                connection = new MainTcpConnection();
+                connection = new tcp.MainTcpConnection();
 
                 debug("Connected to Obdevo MainTCP at " + config.Hostname + ":" + config.Port);
 

@@ -9,7 +9,7 @@ namespace Obdevo.command
     {
         private string escapeChar;
 
-        public EscapeCommand(ObdevoConfig config, BaseRequest request, MainTcpConnection connection, string escapeChar) : base(config, request, connection)
+        public EscapeCommand(ObdevoConfig config, BaseRequest request, tcp.MainTcpConnection connection, string escapeChar) : base(config, request, connection)
         {
             this.escapeChar = escapeChar;
         }

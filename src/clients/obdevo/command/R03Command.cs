@@ -17,7 +17,7 @@ namespace Obdevo.command
             this.fields = new List<string>();
         }
 
-        public R03Command(ObdevoConfig config, BaseRequest request, MainTcpConnection connection, string aux) : base(config, request, connection)
+        public R03Command(ObdevoConfig config, BaseRequest request, tcp.MainTcpConnection connection, string aux) : base(config, request, connection)
         {
             this.aux = aux;
             this.fields = new List<string>();
