@@ -183,7 +183,7 @@ namespace Obdevo
 
         private void InitializeLog4Net(Config config)
         {
-            var serviceArguments = new LogUtils.LogContext("obdevo", config.PLive.Url, config.ConfigPath, Assembly.GetExecutingAssembly());
+            var serviceArguments = new LogUtils.LogContext(PLIVE_MODULE_NAME, config.PLive.Url, config.ConfigPath, Assembly.GetExecutingAssembly());
             serviceArguments.CompanyName = this.config?.PLive.Cie;
             LogUtils.InitializeLog4net(serviceArguments);
         }

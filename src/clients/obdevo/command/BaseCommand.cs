@@ -52,7 +52,7 @@ namespace Obdevo.command
 
                 try
                 {
-                    string welcome = readWelcome();
+                    readWelcome();
                     doLogin();
                     execute();
                 }
