@@ -111,9 +111,9 @@ namespace Obdevo.command
 
         protected override bool processLine(string line)
         {
-            var lineProcessedEnd = base.processLine(line);
-            if(!lineProcessedEnd) sendResponse("OK," + version);
-            return lineProcessedEnd;
+            var readNextLine = base.processLine(line);
+            if(!readNextLine) sendResponse("OK," + version);
+            return readNextLine;
         }
     }
 }
